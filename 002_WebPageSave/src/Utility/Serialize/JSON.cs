@@ -1,0 +1,30 @@
+using System.Web.Script.Serialization;
+
+namespace WebSave.Core.Service.Utility.Serialize
+{
+    /// <summary>
+    /// JSON转换
+    /// </summary>
+    public static class JSON
+    {
+        /// <summary>
+        /// 序列化
+        /// </summary>
+        public static string Serialize(object model)
+        {
+            JavaScriptSerializer json = new JavaScriptSerializer();
+            string result = json.Serialize(model);
+            return result;
+        }
+
+        /// <summary>
+        /// 反序列化
+        /// </summary>
+        public static T Deserialize<T>(string json)
+        {
+            JavaScriptSerializer jsonObject = new JavaScriptSerializer();
+            T obj = jsonObject.Deserialize<T>(json);
+            return obj;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+
+namespace WebSave.Core.Service.WebPageSave
+{
+    interface IWebPageSave
+    {
+        void DoSave(string URL, string title);
+        event EventHandler<SaveEventArg> SaveCompleteEvent;
+    }
+}
