@@ -135,7 +135,7 @@ namespace WebSave.Core
             comboPDFConvert.SelectionChanged += comboPDFConvert_SelectionChanged;
 
             //显示pdfcrowd配置
-            if (comboPDFConvert.SelectedItem.ToString() == Enum.GetName(typeof(PDFConvertDLLEnum), PDFConvertDLLEnum.Pdfcrowd))
+            if (comboPDFConvert.SelectedItem.ToString() == Enum.GetName(typeof(PDFConvertDLLEnum), PDFConvertDLLEnum.pdfcrowd))
             {
                 panel_pdfcrowd.Visibility = Visibility.Visible;
             }
@@ -184,7 +184,7 @@ namespace WebSave.Core
             {
                 return;
             }
-            if (comboPDFConvert.SelectedItem.ToString() == Enum.GetName(typeof(PDFConvertDLLEnum), PDFConvertDLLEnum.Pdfcrowd))
+            if (comboPDFConvert.SelectedItem.ToString() == Enum.GetName(typeof(PDFConvertDLLEnum), PDFConvertDLLEnum.pdfcrowd))
             {
                 panel_pdfcrowd.Visibility = Visibility.Visible;
             }
@@ -245,7 +245,7 @@ namespace WebSave.Core
             }
              
 
-            if (comboPDFConvert.SelectedItem.ToString() == Enum.GetName(typeof(PDFConvertDLLEnum), PDFConvertDLLEnum.Pdfcrowd))
+            if (comboPDFConvert.SelectedItem.ToString() == Enum.GetName(typeof(PDFConvertDLLEnum), PDFConvertDLLEnum.pdfcrowd))
             {
                 #region  pdfcrowd
                 if (string.IsNullOrEmpty(txtPdfcrowd_UserName.Text))

@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using WebSave.Core.Service;
+using WebSave.Core.Service.WebPageSave;
+using WebSave.Core.WCF;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WebSave.Tests
+{
+    static class TestSupport
+    {
+        /// <summary>Saves the settings as the settings window does, with a new empty save folder.</summary>
+        public static ConfigModel Configure(PDFConvertDLLEnum convertDLL = PDFConvertDLLEnum.ephtmltopdf)
+        {
+            ConfigModel config = ConfigService.GetConfig();
+            config.SavePath = Path.Combine(Path.GetTempPath(), "websave-" + Guid.NewGuid().ToString("N")) + "/";
+            config.ConvertDLL = convertDLL;
+            config.Pdfcrowd_UserName = "tester";
+            config.Pdfcrowd_APIKEY = "right-key";
+            Assert.True(ConfigService.SaveConfig(config));
+            return config;
+        }
+
+        /// <summary>Writes a page on this machine and gives its file:// address.</summary>
+        public static string Page(string text)
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
+            File.WriteAllText(file, "<html><body><h1>" + text + "</h1></body></html>");
+            return new Uri(file).AbsoluteUri;
+        }
+
+        /// <summary>Asks the service to save the page and waits for TaskService to report the finish.</summary>
+        public static SaveEventArg Save(string url, string title)
+        {
+            var done = new TaskCompletionSource<SaveEventArg>();
+            EventHandler<SaveEventArg> handler = (sender, e) => { if (e.URL == url) done.TrySetResult(e); };
+            TaskService.GetInstance().SaveCompleteEvent += handler;
+            try
+            {
+                Assert.Equal("Add Task OK", new SaveWCF().SaveWebPage(url, title));
+                Assert.True(done.Task.Wait(TimeSpan.FromMinutes(1)), "no SaveCompleteEvent");
+                return done.Task.Result;
+            }
+            finally
+            {
+                TaskService.GetInstance().SaveCompleteEvent -= handler;
+            }
+        }
+
+        public static string PdfText(string file)
+        {
+            var start = new ProcessStartInfo("pdftotext", "\"" + file + "\" -") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process process = Process.Start(start))
+            {
+                return process.StandardOutput.ReadToEnd();
+            }
+        }
+    }
+}
