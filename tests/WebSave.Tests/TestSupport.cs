@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Threading.Tasks;
 using WebSave.Core.Service;
 using WebSave.Core.Service.WebPageSave;
@@ -13,6 +14,26 @@ namespace WebSave.Tests
 {
     static class TestSupport
     {
+        static readonly Lazy<bool> standIn = new Lazy<bool>(() =>
+        {
+            new PdfcrowdServer.PdfcrowdServer("tester", "right-key", 10).Start(9250);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9250", true);
+            return true;
+        });
+
+        /// <summary>Starts the pdfcrowd.com stand-in and points the fixed hosts of the code at it, as the proxy.</summary>
+        public static void UseStandIn()
+        {
+            Assert.True(standIn.Value);
+        }
+
+        /// <summary>The text of today's error log.</summary>
+        public static string Log()
+        {
+            string file = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/SaveWebPage/RunLog/" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+            return File.Exists(file) ? File.ReadAllText(file) : string.Empty;
+        }
+
         /// <summary>Saves the settings as the settings window does, with a new empty save folder.</summary>
         public static ConfigModel Configure(PDFConvertDLLEnum convertDLL = PDFConvertDLLEnum.ephtmltopdf)
         {
