@@ -1,7 +1,8 @@
 // Stand-in for the pdfcrowd.com service, which can't be had here: a small web server of this project's that
 // answers what the pdfcrowd client stand-in (stubs/pdfcrowd) and SaveToPDF.Use_pdfcrowd2 send to the
 // pdfcrowd.com host. It knows one account (user name, key, tokens), converts with the same converter as the
-// local one (stubs/ExpertPdf.HtmlToPdf, on wkhtmltopdf) and is reached as the HTTP proxy.
+// local one (stubs/ExpertPdf.HtmlToPdf, on wkhtmltopdf) and is reached as the HTTP proxy. Other hosts' pages
+// that the code names (the maker's update page) it answers from its folder pages/HOST/PATH.
 // Start: mono PdfcrowdServer.exe PORT USERNAME KEY TOKENS
 using System;
 using System.Collections.Concurrent;
@@ -21,18 +22,20 @@ namespace PdfcrowdServer
         readonly ConcurrentDictionary<string, string> sessionFiles = new ConcurrentDictionary<string, string>();
         readonly string userName;
         readonly string apiKey;
+        readonly string pages;
         int tokens;
 
-        public PdfcrowdServer(string userName, string apiKey, int tokens)
+        public PdfcrowdServer(string userName, string apiKey, int tokens, string pages)
         {
             this.userName = userName;
             this.apiKey = apiKey;
             this.tokens = tokens;
+            this.pages = pages;
         }
 
         static void Main(string[] args)
         {
-            new PdfcrowdServer(args[1], args[2], int.Parse(args[3])).Start(int.Parse(args[0]));
+            new PdfcrowdServer(args[1], args[2], int.Parse(args[3]), AppDomain.CurrentDomain.BaseDirectory + "pages").Start(int.Parse(args[0]));
             Console.WriteLine("pdfcrowd.com stand-in on port {0}, account {1}, {2} tokens", args[0], args[1], args[3]);
             Thread.Sleep(Timeout.Infinite);
         }
@@ -101,6 +104,10 @@ namespace PdfcrowdServer
                     {
                         Send(response, HttpStatusCode.PaymentRequired, "text/plain", Encoding.UTF8.GetBytes("No tokens left."));
                     }
+                }
+                else if (File.Exists(pages + "/" + context.Request.Url.Host + path))
+                {
+                    Send(response, HttpStatusCode.OK, "text/html", File.ReadAllBytes(pages + "/" + context.Request.Url.Host + path));
                 }
                 else
                 {

@@ -14,9 +14,12 @@ namespace WebSave.Tests
 {
     static class TestSupport
     {
+        /// <summary>The stand-in's folder of other hosts' pages: pages/HOST/PATH.</summary>
+        public static readonly string Pages = Path.Combine(Path.GetTempPath(), "websave-pages-" + Guid.NewGuid().ToString("N"));
+
         static readonly Lazy<bool> standIn = new Lazy<bool>(() =>
         {
-            new PdfcrowdServer.PdfcrowdServer("tester", "right-key", 10).Start(9250);
+            new PdfcrowdServer.PdfcrowdServer("tester", "right-key", 10, Pages).Start(9250);
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9250", true);
             return true;
         });
