@@ -65,6 +65,7 @@ namespace PdfcrowdServer
                     form = HttpUtility.ParseQueryString(reader.ReadToEnd());
                 }
                 string path = context.Request.Url.AbsolutePath;
+                string page = pages + "/" + context.Request.Url.Host + path;
                 if (path == "/session/json/convert/uri/")
                 {
                     string id = Guid.NewGuid().ToString("N");
@@ -105,9 +106,9 @@ namespace PdfcrowdServer
                         Send(response, HttpStatusCode.PaymentRequired, "text/plain", Encoding.UTF8.GetBytes("No tokens left."));
                     }
                 }
-                else if (File.Exists(pages + "/" + context.Request.Url.Host + path))
+                else if (File.Exists(page))
                 {
-                    Send(response, HttpStatusCode.OK, "text/html", File.ReadAllBytes(pages + "/" + context.Request.Url.Host + path));
+                    Send(response, HttpStatusCode.OK, "text/html", File.ReadAllBytes(page));
                 }
                 else
                 {
