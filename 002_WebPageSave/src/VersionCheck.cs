@@ -33,7 +33,7 @@ namespace WebSave.Core.Service
 
                 if (this.versionCheckmodel != null
                     && this.versionCheckmodel.LatestVersion != VersionCheck.Version
-                    && !string.IsNullOrEmpty(this.versionCheckmodel.LatestDownLoadURL) && this.versionCheckmodel.LatestDownLoadURL.ToLower().StartsWith("http://"))
+                    && !string.IsNullOrEmpty(this.versionCheckmodel.LatestDownLoadURL) && this.versionCheckmodel.LatestDownLoadURL.ToLower().StartsWith("https://"))
                 {
                     return true;
                 }
@@ -56,7 +56,7 @@ namespace WebSave.Core.Service
                 return "已有更新程序在运行";
             }
 
-            Process.Start(UpdateProcessName, this.versionCheckmodel.LatestDownLoadURL);
+            Process.Start(AppDomain.CurrentDomain.BaseDirectory + UpdateProcessName, this.versionCheckmodel.LatestDownLoadURL);
 
             Environment.Exit(0);
             return string.Empty;
@@ -69,7 +69,7 @@ namespace WebSave.Core.Service
         private string GetVersionCheckPageHtml()
         {
             string html =  string.Empty;
-            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create("http://update.example/PdfNewVersion/index.html");
+            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create("https://update.example/PdfNewVersion/index.html");
             using (HttpWebResponse webResp = (HttpWebResponse)webRequest.GetResponse())
             {
                 if (webResp.StatusCode == HttpStatusCode.OK)

@@ -2,13 +2,18 @@
 // answers what the pdfcrowd client stand-in (stubs/pdfcrowd) and SaveToPDF.Use_pdfcrowd2 send to the
 // pdfcrowd.com host. It knows one account (user name, key, tokens), converts with the same converter as the
 // local one (stubs/ExpertPdf.HtmlToPdf, on wkhtmltopdf) and is reached as the HTTP proxy. Other hosts' pages
-// that the code names (the maker's update page) it answers from its folder pages/HOST/PATH.
+// that the code names (the maker's update page) it answers over HTTPS, as the proxy on the next port, from its
+// folder pages/HOST/PATH, with a certificate for update.example that it makes with openssl (standin.crt beside it).
 // Start: mono PdfcrowdServer.exe PORT USERNAME KEY TOKENS
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Specialized;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -24,6 +29,7 @@ namespace PdfcrowdServer
         readonly string apiKey;
         readonly string pages;
         int tokens;
+        X509Certificate2 certificate;
 
         public PdfcrowdServer(string userName, string apiKey, int tokens, string pages)
         {
@@ -36,7 +42,7 @@ namespace PdfcrowdServer
         static void Main(string[] args)
         {
             new PdfcrowdServer(args[1], args[2], int.Parse(args[3]), AppDomain.CurrentDomain.BaseDirectory + "pages").Start(int.Parse(args[0]));
-            Console.WriteLine("pdfcrowd.com stand-in on port {0}, account {1}, {2} tokens", args[0], args[1], args[3]);
+            Console.WriteLine("pdfcrowd.com stand-in on port {0}, account {1}, {2} tokens; pages over HTTPS on the next port", args[0], args[1], args[3]);
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -52,6 +58,85 @@ namespace PdfcrowdServer
                     ThreadPool.QueueUserWorkItem(_ => Answer(context));
                 }
             }) { IsBackground = true }.Start();
+
+            certificate = MakeCertificate();
+            TcpListener tls = new TcpListener(IPAddress.Loopback, port + 1);
+            tls.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client = tls.AcceptTcpClient();
+                    ThreadPool.QueueUserWorkItem(_ => AnswerPage(client));
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        static X509Certificate2 MakeCertificate()
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string pfx = Path.Combine(folder, "standin.pfx");
+            if (!File.Exists(pfx))
+            {
+                Run("req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=update.example -addext subjectAltName=DNS:update.example -keyout standin.key -out standin.crt", folder);
+                Run("pkcs12 -export -in standin.crt -inkey standin.key -out standin.pfx -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", folder);
+            }
+            return new X509Certificate2(pfx, "");
+        }
+
+        static void Run(string arguments, string folder)
+        {
+            using (Process openssl = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardError = true }))
+            {
+                openssl.StandardError.ReadToEnd();
+                openssl.WaitForExit();
+            }
+        }
+
+        /// <summary>Answers a CONNECT HOST:443 with the page pages/HOST/PATH over TLS.</summary>
+        void AnswerPage(TcpClient client)
+        {
+            using (client)
+            {
+                try
+                {
+                    NetworkStream network = client.GetStream();
+                    string[] request = ReadHead(network).Split(' ');
+                    byte[] answer = Encoding.ASCII.GetBytes(request[0] == "CONNECT" ? "HTTP/1.1 200 Connection established\r\n\r\n"
+                        : "HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                    network.Write(answer, 0, answer.Length);
+                    if (request[0] != "CONNECT")
+                    {
+                        return;
+                    }
+                    using (SslStream ssl = new SslStream(network))
+                    {
+                        ssl.AuthenticateAsServer(certificate);
+                        string page = pages + "/" + request[1].Split(':')[0] + ReadHead(ssl).Split(' ')[1];
+                        byte[] body = File.Exists(page) ? File.ReadAllBytes(page) : Encoding.UTF8.GetBytes("Not found: " + page);
+                        byte[] head = Encoding.ASCII.GetBytes((File.Exists(page) ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found")
+                            + "\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                        ssl.Write(head, 0, head.Length);
+                        ssl.Write(body, 0, body.Length);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.Message);
+                }
+            }
+        }
+
+        /// <summary>Reads a request's lines up to the empty one.</summary>
+        static string ReadHead(Stream stream)
+        {
+            StringBuilder head = new StringBuilder();
+            int b;
+            while (!head.ToString().EndsWith("\r\n\r\n") && (b = stream.ReadByte()) >= 0)
+            {
+                head.Append((char)b);
+            }
+            return head.ToString();
         }
 
         void Answer(HttpListenerContext context)
@@ -65,7 +150,6 @@ namespace PdfcrowdServer
                     form = HttpUtility.ParseQueryString(reader.ReadToEnd());
                 }
                 string path = context.Request.Url.AbsolutePath;
-                string page = pages + "/" + context.Request.Url.Host + path;
                 if (path == "/session/json/convert/uri/")
                 {
                     string id = Guid.NewGuid().ToString("N");
@@ -105,10 +189,6 @@ namespace PdfcrowdServer
                     {
                         Send(response, HttpStatusCode.PaymentRequired, "text/plain", Encoding.UTF8.GetBytes("No tokens left."));
                     }
-                }
-                else if (File.Exists(page))
-                {
-                    Send(response, HttpStatusCode.OK, "text/html", File.ReadAllBytes(page));
                 }
                 else
                 {

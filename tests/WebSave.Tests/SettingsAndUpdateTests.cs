@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.ServiceModel;
@@ -109,14 +110,14 @@ namespace WebSave.Tests
 
         public VersionCheckTests()
         {
-            UseStandIn();
+            UseStandIn(9251);
             Directory.CreateDirectory(Path.GetDirectoryName(updatePage));
         }
 
-        void Publish(string latestVersion)
+        void Publish(string latestVersion, string downLoadURL = "https://update.example/WebSave.Setup.exe")
         {
             File.WriteAllText(updatePage, "<p>#SaveWebPage_VersionCheck_Begin#{\"LatestVersion\":\"" + latestVersion
-                + "\",\"UpdateInfo\":\"\",\"LatestDownLoadURL\":\"http://update.example/WebSave.Setup.exe\"}#SaveWebPage_VersionCheck_End#</p>");
+                + "\",\"UpdateInfo\":\"\",\"LatestDownLoadURL\":\"" + downLoadURL + "\"}#SaveWebPage_VersionCheck_End#</p>");
         }
 
         [Fact]
@@ -124,6 +125,25 @@ namespace WebSave.Tests
         {
             Publish("1.2.9.0");
             Assert.True(new VersionCheck().HasNewVersion());
+        }
+
+        [Fact]
+        public void NewerVersionWithAPlainHttpDownload_IsNotOffered()
+        {
+            Publish("1.2.9.0", "http://update.example/WebSave.Setup.exe");
+            Assert.False(new VersionCheck().HasNewVersion());
+        }
+
+        [Fact]
+        public void RunUpdate_StartedInAnotherFolder_StartsTheUpdaterBesideTheProgram()
+        {
+            Publish("1.2.9.0");
+            var start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebSave.Tests.exe"))
+                { WorkingDirectory = Path.GetTempPath(), UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process program = Process.Start(start))
+            {
+                Assert.Contains("WebSave.AutoUpdateV1.0 stand-in, given: https://update.example/WebSave.Setup.exe", program.StandardOutput.ReadToEnd());
+            }
         }
 
         [Fact]

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using WebSave.Core.Service;
 using WebSave.Core.Service.WebPageSave;
@@ -20,14 +22,37 @@ namespace WebSave.Tests
         static readonly Lazy<bool> standIn = new Lazy<bool>(() =>
         {
             new PdfcrowdServer.PdfcrowdServer("tester", "right-key", 10, Pages).Start(9250);
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9250", true);
+            TrustStandIn();
             return true;
         });
 
-        /// <summary>Starts the pdfcrowd.com stand-in and points the fixed hosts of the code at it, as the proxy.</summary>
-        public static void UseStandIn()
+        /// <summary>Trusts the certificate that the stand-in made beside it (standin.crt) for the pages it answers over HTTPS.</summary>
+        static void TrustStandIn()
+        {
+            string standIn = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standin.crt")).GetCertHashString();
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                errors == SslPolicyErrors.None || certificate.GetCertHashString() == standIn;
+        }
+
+        /// <summary>Run as a program (mono WebSave.Tests.exe) while a stand-in started from this folder runs: checks for a new version
+        /// and runs the update, as MainWindow's menu does.</summary>
+        static void Main()
+        {
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9251");
+            TrustStandIn();
+            VersionCheck check = new VersionCheck();
+            if (check.HasNewVersion())
+            {
+                Console.WriteLine(check.RunUpdate());
+            }
+        }
+
+        /// <summary>Starts the pdfcrowd.com stand-in and points the fixed hosts of the code at it, as the proxy
+        /// (port 9250, or 9251 for the pages it answers over HTTPS).</summary>
+        public static void UseStandIn(int port = 9250)
         {
             Assert.True(standIn.Value);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port, true);
         }
 
         /// <summary>The text of today's error log.</summary>
