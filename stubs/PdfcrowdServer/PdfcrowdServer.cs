@@ -102,10 +102,11 @@ namespace PdfcrowdServer
                 {
                     NetworkStream network = client.GetStream();
                     string[] request = ReadHead(network).Split(' ');
-                    byte[] answer = Encoding.ASCII.GetBytes(request[0] == "CONNECT" ? "HTTP/1.1 200 Connection established\r\n\r\n"
+                    bool connect = request[0] == "CONNECT";
+                    byte[] answer = Encoding.ASCII.GetBytes(connect ? "HTTP/1.1 200 Connection established\r\n\r\n"
                         : "HTTP/1.1 400 Bad Request\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
                     network.Write(answer, 0, answer.Length);
-                    if (request[0] != "CONNECT")
+                    if (!connect)
                     {
                         return;
                     }
@@ -113,8 +114,9 @@ namespace PdfcrowdServer
                     {
                         ssl.AuthenticateAsServer(certificate);
                         string page = pages + "/" + request[1].Split(':')[0] + ReadHead(ssl).Split(' ')[1];
-                        byte[] body = File.Exists(page) ? File.ReadAllBytes(page) : Encoding.UTF8.GetBytes("Not found: " + page);
-                        byte[] head = Encoding.ASCII.GetBytes((File.Exists(page) ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found")
+                        bool found = File.Exists(page);
+                        byte[] body = found ? File.ReadAllBytes(page) : Encoding.UTF8.GetBytes("Not found: " + page);
+                        byte[] head = Encoding.ASCII.GetBytes((found ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found")
                             + "\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
                         ssl.Write(head, 0, head.Length);
                         ssl.Write(body, 0, body.Length);
