@@ -12,7 +12,6 @@ namespace WebSave.Core.WCF
 {
     public class SaveWCF : ISaveWCF
     {
-        static Action d;
         /// <summary>
         /// 测试
         /// </summary>
@@ -109,14 +108,9 @@ namespace WebSave.Core.WCF
         /// <returns></returns>
         public XmlElement GetUpdateXML()
         {
-
-
-            string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-            string localFilePath = baseDir + "\\update.xml";
-
             string xmlStr = "<?xml version='1.0' encoding='UTF-8'?><gupdate xmlns='http://www.google.com/update2/response' protocol='2.0'><app appid='{0}'><updatecheck codebase='{1}' version='{2}' /></app></gupdate>";
 
-            xmlStr = string.Format(xmlStr, "YOUR_EXTENSION_ID", "http://localhost:9240/SaveService/DownLoadCRX", "1.1.7.80");
+            xmlStr = string.Format(xmlStr, "YOUR_EXTENSION_ID", MainWindow.ServiceURL + "/DownLoadCRX", Service.VersionCheck.ChromeExVersion);
 
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(xmlStr);
