@@ -88,11 +88,8 @@ namespace WebSave.Core.Service
         /// </summary>
         private VersionCheckModel AnalysisVersionCheckPageHtml(string strHtml)
         {
-            string pattern = string.Empty;
-            System.Text.RegularExpressions.Regex re = null;
-
-            pattern = "#SaveWebPage_VersionCheck_Begin#.+#SaveWebPage_VersionCheck_End#";
-            re = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
+            string pattern = "#SaveWebPage_VersionCheck_Begin#.+#SaveWebPage_VersionCheck_End#";
+            System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline);
             System.Text.RegularExpressions.MatchCollection mc = re.Matches(strHtml);
             if (mc.Count > 0)
             {

@@ -76,7 +76,7 @@ namespace WebSave.Core
                 {
                     break;
                 }
-                this.Dispatcher.Invoke(new Action<double>(ChangeWindowOpacity), 1.0 - (double)(i / (double)100));
+                this.Dispatcher.Invoke(new Action<double>(ChangeWindowOpacity), 1.0 - i / 100);
                 Thread.Sleep(50);
             }
         }
@@ -85,7 +85,7 @@ namespace WebSave.Core
         {
             //窗口透明度渐变
             if (_Opacity > 1)
-            { this.Opacity = 1; ; }
+            { this.Opacity = 1; }
             else if (_Opacity <= 0)
             { this.Close(); }
             else

@@ -20,7 +20,7 @@ namespace WebSave.Core.Service.Utility
         /// </summary>
         static LogService()
         {
-            logFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\SaveWebPage\RunLog\"; ;
+            logFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\SaveWebPage\RunLog\";
 
             if (!System.IO.Directory.Exists(logFolder))
             {

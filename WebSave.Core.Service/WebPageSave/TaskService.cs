@@ -47,8 +47,7 @@ namespace WebSave.Core.Service.WebPageSave
         /// </summary>
         public void AddTask(TaskModel task)
         {
-            SaveTypeEnum saveType = task.SaveType;
-            switch (saveType)
+            switch (task.SaveType)
             {
                 case SaveTypeEnum.PDF:
                     threadPool.QueueWorkItem(new Amib.Threading.Action<string, string>(saveToPDF.DoSave), task.URL, task.Title);

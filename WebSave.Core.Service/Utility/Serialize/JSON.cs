@@ -13,8 +13,7 @@ namespace WebSave.Core.Service.Utility.Serialize
         public static string Serialize(object model)
         {
             JavaScriptSerializer json = new JavaScriptSerializer();
-            string result = json.Serialize(model);
-            return result;
+            return json.Serialize(model);
         }
 
         /// <summary>
@@ -23,8 +22,7 @@ namespace WebSave.Core.Service.Utility.Serialize
         public static T Deserialize<T>(string json)
         {
             JavaScriptSerializer jsonObject = new JavaScriptSerializer();
-            T obj = jsonObject.Deserialize<T>(json);
-            return obj;
+            return jsonObject.Deserialize<T>(json);
         }
     }
 }
